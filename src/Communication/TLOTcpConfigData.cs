@@ -1,0 +1,16 @@
+namespace TLOEditor.Communication
+{
+  /// <summary>
+  /// 
+  /// </summary>
+  public class TLOTcpConfigData : NetConfigData
+  {
+    /// <summary>
+    /// 
+    /// </summary>
+    public TLOTcpConfigData()
+        : base()
+    {
+    }
+  }
+}
