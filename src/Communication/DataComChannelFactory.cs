@@ -9,7 +9,7 @@ namespace TLOEditor.Communication
             // A network address uses the data variant of the TCP channel.
             if (comSettings.CommunicationMode == Components.Storage.CommunicationMode.ComPort)
                 return CreateSerialCom(comSettings);
-            else if (comSettings.CommunicationMode == Components.Storage.CommunicationMode.NetworkAddress)
+            else if (comSettings.CommunicationMode == Components.Storage.CommunicationMode.TcpIp)
                 return CreateTcpComData1(comSettings);
             else
                 throw new NotImplementedException("CommunicationMode");

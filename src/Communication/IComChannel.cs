@@ -34,6 +34,11 @@ namespace TLOEditor.Communication
         bool IsConnected { get; }
 
         /// <summary>
+        /// Indicates busy status of communication channel.
+        /// </summary>
+        bool IsBusy { get; }
+
+        /// <summary>
         /// The description of the current connection.
         /// </summary>
         string Description { get; }
