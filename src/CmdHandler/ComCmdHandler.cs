@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using DataConverter = TLOEditor.Components.DataConverter;
-using DataImportExport = TLOEditor.Components.DataImportExport;
 using Storage = TLOEditor.Components.Storage;
 using TLOData = TLOEditor.Components.TLOData;
 using TLOEditor.Commands;
@@ -368,7 +367,7 @@ namespace TLOEditor.CmdHandler
         private void HandleParameterResponse(TLOParameterProtocol tloParamProt)
         {
             List<ComJobCmdError> errList = tloParamProt.ErrList;
-            List<TLOCmd> tloCommands = tloParamProt.TLOCommands;
+            List<NameValuePair> tloCommands = tloParamProt.TLOCommands;
 
             if (errList.Count != 0)
             {

@@ -107,7 +107,7 @@ namespace TLOEditor.Communication
 
                         int bytes = 0;
 
-                        if (comProtocol.TransferMode == TransferMode.Send)
+                        if (comProtocol.TransferMode == TransferMode.Write)
                             bytes = comProtocol.BytesToTransmit;
                         else if (comProtocol.TransferMode == TransferMode.Read)
                             bytes = (comProtocol.BytesToReceive < 0) ? int.MaxValue : comProtocol.BytesToReceive;
@@ -478,10 +478,10 @@ namespace TLOEditor.Communication
         #region timer methods
         void TimerProgress_Tick(object sender, EventArgs e)
         {
-            int bytes = (_activeComProtocol.TransferMode == TransferMode.Send) ? _activeComProtocol.BytesTransmitted : _activeComProtocol.BytesReceived;
+            int bytes = (_activeComProtocol.TransferMode == TransferMode.Write) ? _activeComProtocol.BytesTransmitted : _activeComProtocol.BytesReceived;
 
             int maxBytes = 0;
-            if (_activeComProtocol.TransferMode == TransferMode.Send)
+            if (_activeComProtocol.TransferMode == TransferMode.Write)
                 maxBytes = _activeComProtocol.BytesToTransmit;
             else if (_activeComProtocol.TransferMode == TransferMode.Read)
                 maxBytes = (_activeComProtocol.BytesToReceive < 0) ? int.MaxValue : _activeComProtocol.BytesToReceive;

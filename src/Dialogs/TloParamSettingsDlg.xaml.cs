@@ -91,7 +91,7 @@ namespace TLOEditor.Dialogs
         {
             // On failure the dialog stays open so the user can retry; the error text is shown on
             // its own line after the message.
-            if (e.Result == ResponseResult.RESULT_OK)
+            if (e.Result == TransferResult.Success)
             {
                 MessageBox.Show(_res.GetString("msgConfigSuccess"), "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                 DialogResult = true;

@@ -6,12 +6,10 @@ using TLOEditor.ViewModel;
 using TLOEditor.Communication.Scanner;
 using System.Text.RegularExpressions;
 using System.Net;
-using TLOEditor.Dialogs.UserControls;
 using System.Threading;
 using System.Resources;
 using TLOEditor.Communication;
 using TLOEditor.Components.Storage;
-using TLOEditor.Components.AccessSystem;
 
 
 namespace TLOEditor.Dialogs.ViewModel
@@ -790,6 +788,12 @@ namespace TLOEditor.Dialogs.ViewModel
         {
             if (System.Windows.Application.Current.Dispatcher.CheckAccess())
             {
+                // The response handler has already reported this config when the scan still ends
+                // normally after a matching reply; it is reported once.
+                if (!IsUdpConfigInProgress)
+                {
+                    return;
+                }
                 IsUdpConfigInProgress = false;
                 if (_udpConfigResult == null)
                 {
@@ -802,8 +806,6 @@ namespace TLOEditor.Dialogs.ViewModel
                             Command = _udpConfig.Command
                         };
                 }
-                // This can raise UdpNetConfigFinished a second time after the response handler
-                // already did, since stopping the scan still ends in ScanFinished.
                 OnUdpNetConfigFinished(_udpConfigResult);
             }
             else
