@@ -117,6 +117,10 @@ namespace TLOEditor
         {
             // The window closes only when Proceeding returns true.
             e.Cancel = !_mainWndVM.Proceeding();
+            if (!e.Cancel)
+            {
+                _mainWndVM.SaveLayout();
+            }
         }
 
         private void ScanEventHandler(object sender, EventArgs e)

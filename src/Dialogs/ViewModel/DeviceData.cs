@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace TLOEditor.Dialogs.ViewModel
 {
@@ -7,6 +8,8 @@ namespace TLOEditor.Dialogs.ViewModel
     /// This shall serve as base class for both NetworkDevice and SerialDevice
     /// </summary>
     [Serializable]
+    [KnownType(typeof(NetworkDeviceData))]
+    [KnownType(typeof(SerialDeviceData))]
     public abstract class DeviceData
     {
         /// <summary>
