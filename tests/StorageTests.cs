@@ -79,7 +79,15 @@ namespace TLOEditor.Tests
             Assert.Equal(new[] { "Name: Root.Version", "Value: \"V1.02\"", "Name: Root.Info", "Value: Gleis ?" }, File.ReadAllLines(propLog));
             Assert.Equal("Root;\r\nTimeout\r\n\r\n", File.ReadAllText(errLog));
             Assert.Equal("Start scanning\r\nResponse from 192.0.2.2:20000\r\n", File.ReadAllText(scanLog));
-            Assert.False(DataExporter.StoreStringList(Path.Combine(_folder, "missing", "x.log"), new List<string>()));
+        }
+
+        [Fact]
+        public void Logs_CreateTheMissingFolder()
+        {
+            string log = Path.Combine(_folder, "TLOEditor", "1.0.0.0", "SerialScan.log");
+
+            Assert.True(DataExporter.StoreStringList(log, new List<string>() { "Open Port: COM1 115200" }));
+            Assert.Equal("Open Port: COM1 115200\r\n", File.ReadAllText(log));
         }
 
         [Fact]

@@ -8,7 +8,8 @@ using TLOEditor.Communication;
 namespace TLOEditor.Components.Storage
 {
     /// <summary>
-    /// Writes scan and error logs as text files in the application data folder.
+    /// Writes scan and error logs as text files in the application data folder, which is created
+    /// on the first write.
     /// </summary>
     public static class DataExporter
     {
@@ -55,6 +56,7 @@ namespace TLOEditor.Components.Storage
 
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 File.WriteAllText(filePath, builder.ToString());
             }
             catch(Exception)
@@ -82,6 +84,7 @@ namespace TLOEditor.Components.Storage
 
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 // FileShare.None locks the file against other readers and writers while it is
                 // written.
                 using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
@@ -131,6 +134,7 @@ namespace TLOEditor.Components.Storage
 
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 File.WriteAllText(filePath, builder.ToString());
             }
             catch(Exception)
