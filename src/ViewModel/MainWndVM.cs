@@ -337,11 +337,7 @@ namespace TLOEditor.ViewModel
         private bool IsNetworkTarget()
         {
             NetworkDeviceData networkDevice = _scannedDevice as NetworkDeviceData;
-            if (networkDevice != null)
-            {
-                return networkDevice.ScanData != null;
-            }
-            return (_scannedDevice == null) && !string.IsNullOrEmpty(_comData.IpAddr);
+            return (networkDevice != null && networkDevice.ScanData != null) || !string.IsNullOrEmpty(_comData.IpAddr);
         }
 
         private bool IsComPortTarget()
