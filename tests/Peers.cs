@@ -115,15 +115,20 @@ namespace TLOEditor.Tests
     internal static class IsolatedNetwork
     {
         /// <summary>
-        /// Broadcasting tests run only where every IPv4 address is loopback or in 192.0.2.0/24,
-        /// the private namespace that tests/run makes, so nothing leaves this machine.
+        /// Broadcasting tests run only in the private namespace that tests/run makes: its only
+        /// interfaces are lo and the veth pair tlotest0/tlotest1, and every IPv4 address is
+        /// loopback or in 192.0.2.0/24, so nothing leaves this machine. Anywhere else they fail.
         /// </summary>
         public static void AssertIsolated()
         {
-            IEnumerable<IPAddress> addresses = NetworkInterface.GetAllNetworkInterfaces()
-                .SelectMany(nic => nic.GetIPProperties().UnicastAddresses)
-                .Select(info => info.Address)
-                .Where(address => address.AddressFamily == AddressFamily.InterNetwork);
+            List<IPAddress> addresses = new List<IPAddress>();
+            foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                Assert.True(nic.Name == "lo" || nic.Name.StartsWith("tlotest"),
+                    "Broadcast refused: interface " + nic.Name + " lies outside the test network; run tests/run.");
+                addresses.AddRange(nic.GetIPProperties().UnicastAddresses.Select(info => info.Address)
+                    .Where(address => address.AddressFamily == AddressFamily.InterNetwork));
+            }
             foreach (IPAddress address in addresses)
             {
                 Assert.True(IPAddress.IsLoopback(address) || address.ToString().StartsWith("192.0.2."),
