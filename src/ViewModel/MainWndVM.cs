@@ -317,7 +317,7 @@ namespace TLOEditor.ViewModel
                 target = _comData.ComPort;
             }
 
-            string info = (Application.Current is App) ? ((App)Application.Current).TLOData.Info : "";
+            string info = ((App)Application.Current).TLOData.Info;
             ComDescription = info + " - " + target;
         }
 
