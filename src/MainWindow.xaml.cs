@@ -139,10 +139,10 @@ namespace TLOEditor
             ComSettingsDlg dlg = new ComSettingsDlg();
             dlg.Owner = App.Current.MainWindow;
             dlg.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            dlg.ViewModel.ComData = _mainWndVM.ComData;
-            // ComData and ScannedDevice are handed over together so the dialog can choose between
-            // a scanned device and manual settings.
+            // ScannedDevice is handed over first, because a null device resets the dialog to its
+            // defaults; the manual ComData that follows then wins when it holds a port or address.
             dlg.ViewModel.DeviceData = _mainWndVM.ScannedDevice;
+            dlg.ViewModel.ComData = _mainWndVM.ComData;
 
             var result = dlg.ShowDialog();
 
