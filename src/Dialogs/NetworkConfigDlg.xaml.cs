@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Resources;
 using System.Windows;
 using System.Windows.Input;
 using TLOEditor.Communication;
@@ -12,6 +13,12 @@ namespace TLOEditor.Dialogs
     /// </summary>
     public partial class NetworkConfigDlg : Window
     {
+        #region Fields
+
+        private static ResourceManager _res = new ResourceManager("TLOEditor.Resources.Language.NetworkConfigDlgRes", typeof(App).Assembly);
+
+        #endregion
+
         #region Construction / Destruction
 
         //--------------------------------------------------------------------------------
@@ -19,10 +26,16 @@ namespace TLOEditor.Dialogs
         {
             InitializeComponent();
             ViewModel = new NetworkConfigVM();
-            DataContext = ViewModel;
             ViewModel.UdpNetConfigFinished += UdpNetConfigFinishedEventHandler;
             ViewModel.TcpNetConfigFinished += TcpNetConfigFinishedEventHandler;
-            Loaded += (s, e) => ValidatePasswords();
+            ViewModel.PropertyChanged += ViewModelPropertyChanged;
+            // The caller sets the interface values after the constructor, and they raise no
+            // change notification, so the bindings start only when the dialog is loaded.
+            Loaded += (s, e) =>
+            {
+                DataContext = ViewModel;
+                ValidatePasswords();
+            };
         }
         #endregion Construction / Destruction
 
@@ -76,6 +89,18 @@ namespace TLOEditor.Dialogs
         }
 
         //--------------------------------------------------------------------------------
+        private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // Switching the interface clears the passwords in the view model, so the boxes are
+            // cleared as well; PasswordChanged then copies the empty values.
+            if (e.PropertyName == "WLANSettingsEnabled")
+            {
+                pwdPassword.Clear();
+                pwdConfirm.Clear();
+            }
+        }
+
+        //--------------------------------------------------------------------------------
         private void ValidatePasswords()
         {
             // A PasswordBox cannot be bound, so the view model is asked directly.
@@ -91,7 +116,7 @@ namespace TLOEditor.Dialogs
                 return;
             }
 
-            MessageBox.Show("The display did not confirm the network configuration.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(_res.GetString("msgUdpConfigErr"), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         //--------------------------------------------------------------------------------
@@ -103,7 +128,7 @@ namespace TLOEditor.Dialogs
                 return;
             }
 
-            MessageBox.Show("The network configuration failed.\r\n" + e.Error, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(_res.GetString("msgTcpConfigErr") + "\r\n" + e.Error, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         #endregion Private Functions
