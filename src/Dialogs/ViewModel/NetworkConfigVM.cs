@@ -761,9 +761,9 @@ namespace TLOEditor.Dialogs.ViewModel
             if (System.Windows.Application.Current.Dispatcher.CheckAccess())
             {
                 TLOConfigResponseEventArgs responseArgs = e as TLOConfigResponseEventArgs;
-                // Only a reply from the MAC address being configured counts; other devices
-                // answering the broadcast are ignored.
-                if (responseArgs.Mac == _udpConfig.MacAddr)
+                // Only a reply from the MAC address being configured counts, and only the first
+                // one; other devices answering the broadcast are ignored.
+                if (responseArgs.Mac == _udpConfig.MacAddr && IsUdpConfigInProgress)
                 {
                     _udpConfigResult = responseArgs;
                     // The scanner is stopped from a pool thread, since stopping it from inside its
