@@ -108,13 +108,13 @@ namespace TLOEditor.Dialogs
             if (!(ViewModel.SelectedDevice.DeviceData is NetworkDeviceData))
             {
                 bool? result;
-                // The parameter dialog takes the alias from the application-wide TLOData.Info and
-                // the COM port found by the scan.
+                // The parameter dialog takes the alias and the COM port of the listed device, as
+                // found by the scan.
                 result = new TloParamSettingsDlg
                 {
                     Owner = this,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                    ViewModel = { Alias = ((App)Application.Current).TLOData.Info, ComPort = ((SerialDeviceData)ViewModel.SelectedDevice.DeviceData).ScanData.ComPort }
+                    ViewModel = { Alias = ViewModel.SelectedDevice.DeviceData.Alias, ComPort = ((SerialDeviceData)ViewModel.SelectedDevice.DeviceData).ScanData.ComPort }
                 }.ShowDialog();
 
                 if (result == true)
@@ -155,7 +155,7 @@ namespace TLOEditor.Dialogs
                 {
                     Owner = this,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                    ViewModel = { Alias = ((App)Application.Current).TLOData.Info, ComPort = ((SerialDeviceData)e.DeviceItem).ScanData.ComPort }
+                    ViewModel = { Alias = e.DeviceItem.Alias, ComPort = ((SerialDeviceData)e.DeviceItem).ScanData.ComPort }
                 }.ShowDialog();
 
                 if (result == true)
