@@ -13,7 +13,7 @@ namespace TLOEditor.Tests
     {
         private const string RootReply = "Root={Objects={MyText={Value=\"HELLO WORLD\";Align=r;Divider=7;Colors={Fg=0x3F;Bg=0xAB;}PFlag=True;}MyText2={Value=\"HELLO UNIVERSE\";Align=l;Divider=0;Colors={Fg=0x00;Bg=0x00;}PFlag=False;}}Layout=\"MyText:s:38:0|MyText2:s:27:1\";Display={Luminosity={Manual=1;Smart=True;Smin=6;Smax=5;Bmin=4;Bmax=3;Epsilon=2;}Test=False;Enable=False;}Pages={P000={Duration=1;}P001={Duration=2;}P002={Duration=3;}}More=True;LdDefs=True;Run=True;Time=\"\";Date=\"\";Version=\"123\";}";
 
-        private const string FailureReply = "Failure={Message00=\" Invalid property name \\\"hallo\\\" [RW] \";Message01=\" Can't find property \\\"hallo\\\" \";Error={Input=\"hallo\";}Char='=';}";
+        private const string FailureReply = "Failure={Message00=\" Invalid property name \\\"hallo\\\" [RW] \";Message01=\" Wert für Zeile ungültig \";Error={Input=\"hallo\";}Char='=';}";
 
         /// <summary>
         /// Complete once a property command or reply ends outside braces.
@@ -88,7 +88,7 @@ namespace TLOEditor.Tests
             ComJobCmdError error = Assert.Single(protocol.ErrList);
             Assert.Equal("Root;", error.Cmd);
             Assert.Contains("Invalid property name", error.ErrMsg);
-            Assert.Contains("Can't find property", error.ErrMsg);
+            Assert.Contains("Wert für Zeile ungültig", error.ErrMsg);
             Assert.Equal("?Root.Version", Assert.Single(protocol.TLOProperties).Name);
         }
 

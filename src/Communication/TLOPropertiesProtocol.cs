@@ -252,9 +252,10 @@ namespace TLOEditor.Communication
 
         private string ParseResponseError(string response)
         {
-            TLOEditor.Components.TLOData.TLODataSerializer ser = new Components.TLOData.TLODataSerializer();
+            TLOEditor.Components.TLOData.TLODataSerializer ser = new Components.TLOData.TLODataSerializer { Encoding = System.Text.Encoding.GetEncoding(1252) };
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
-            // The reply is re-encoded as code page 1252 before the failure object is deserialized.
+            // The reply is re-encoded as code page 1252 and read back in the same code page when
+            // the failure object is deserialized.
             System.IO.StreamWriter sw = new System.IO.StreamWriter(ms, System.Text.Encoding.GetEncoding(1252));
             sw.Write(response);
             sw.Flush();
