@@ -71,6 +71,7 @@ namespace TLOEditor.Tests
             Assert.Equal(38, first.Width);
             Assert.Equal(2, tloRoot.Objects.Count);
             Assert.Equal("V1.02", tloRoot.Version);
+            Assert.Equal("", tloRoot.Time);
         }
 
         [Fact]

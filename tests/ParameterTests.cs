@@ -124,20 +124,23 @@ namespace TLOEditor.Tests
             user.Defaults.Number.Digits = 3;
             user.Defaults.String.PFlag = true;
             user.PageDuration = 13;
+            user.InfoText = null;
             TLOParameterSerializer serializer = new TLOParameterSerializer();
 
-            List<NameValuePair> pairs = serializer.Serialize(user, "Cfg");
+            // Without a namespace, which Serialize allows.
+            List<NameValuePair> pairs = serializer.Serialize(user, "");
 
-            Assert.Equal("0x3F", pairs.Single(p => p.Name == "Cfg.Usr.StdObj.Color").Value);
-            Assert.Equal("True", pairs.Single(p => p.Name == "Cfg.Usr.Defs.String.PFlag").Value);
-            Assert.Equal("3", pairs.Single(p => p.Name == "Cfg.Usr.Defs.Number.Digits").Value);
-            TLOUser copy = (TLOUser)serializer.Deserialize(pairs, "Cfg", null);
+            Assert.Equal("0x3F", pairs.Single(p => p.Name == "Usr.StdObj.Color").Value);
+            Assert.Equal("True", pairs.Single(p => p.Name == "Usr.Defs.String.PFlag").Value);
+            Assert.Equal("3", pairs.Single(p => p.Name == "Usr.Defs.Number.Digits").Value);
+            TLOUser copy = (TLOUser)serializer.Deserialize(pairs, "", null);
             Assert.Equal(0x3F, copy.StandardObject.Color);
             Assert.Equal("Mainline", copy.StandardObject.Name);
             Assert.Equal("z", copy.Defaults.Align);
             Assert.Equal(3, copy.Defaults.Number.Digits);
             Assert.True(copy.Defaults.String.PFlag);
             Assert.Equal(13, copy.PageDuration);
+            Assert.Null(copy.InfoText);
         }
 
         [Fact]

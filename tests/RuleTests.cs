@@ -69,6 +69,25 @@ namespace TLOEditor.Tests
             Assert.StartsWith("Value type mismatch 0", error.Message);
         }
 
+        [Fact]
+        public void Parser_SentTextReadsBackAndEmptyObjectListIsRead()
+        {
+            // A text as GetWriteTextComProtocol writes it, read back as HandleTLOPropertiesReaded
+            // reads a device object.
+            TLORoot root = new TLORoot();
+            root.Objects = new TLOLayoutCreator().CreateLayoutElementsFromDescription("MyText:s:38:0");
+            ((TLOText)root.Objects[0]).Value = "say \"hi\" C:\\";
+            NameValuePair sent = new TLODataConverter().FromTLORoot(root, new List<string>() { "Root.Objects.MyText" }).Single();
+            Assert.StartsWith("{Value=\"say \\\"hi\\\" C:\\\\\";", sent.Value);
+
+            new TLOLayoutCreator().CreateLayoutElementFromValue(root, new NameValuePair() { Name = "MyText", Value = sent.Value });
+            Assert.Equal("say \"hi\" C:\\", ((TLOText)root.Objects[0]).Value);
+
+            TLORoot empty = new TLORoot();
+            new TLOLayoutCreator().CreateLayoutElementsFromValue(empty, "Root={Objects={ }Layout=\"\";}");
+            Assert.Empty(empty.Objects);
+        }
+
         private static TLOPropertyComJob PropertyJob(params string[] chunks)
         {
             TLOPropertyComJob job = new TLOPropertyComJob(Cp1252.GetBytes("Root;"), 1252);

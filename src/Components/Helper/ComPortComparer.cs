@@ -46,13 +46,14 @@ namespace TLOEditor.Components.Helper
                 {
                     if(int.TryParse(new string(xChar, 1), out xNumber) && int.TryParse(new string(yChar, 1), out yNumber))
                     {
-                        // Compares by number only when both differing characters begin each
+                        // Compares by number only when both differing characters lie in each
                         // string's trailing run of digits. "COM2" against "COM10": x has 1 digit
-                        // at index 3, y has 2, giving 2 - 10 = -8.
-                        if(index + xDigits == x.Length && index + yDigits == y.Length)
+                        // from index 3, y has 2, giving 2 - 10 = -8; "COM19" against "COM100"
+                        // gives 19 - 100.
+                        if(index >= x.Length - xDigits && index >= y.Length - yDigits)
                         {
-                            int.TryParse(x.Substring(index, xDigits), out xNumber);
-                            int.TryParse(y.Substring(index, yDigits), out yNumber);
+                            int.TryParse(x.Substring(x.Length - xDigits), out xNumber);
+                            int.TryParse(y.Substring(y.Length - yDigits), out yNumber);
                             return xNumber - yNumber;
                         }
                         return result;

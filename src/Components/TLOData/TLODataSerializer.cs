@@ -228,10 +228,10 @@ namespace TLOEditor.Components.TLOData
         wr.Write(propName);
         wr.Write("=");
         string val = (string)propInfo.GetValue(obj);
-        // Quoting is needed for values holding separators; the reader strips one surrounding pair
-        // of quotes.
+        // Quoting is needed for values holding separators; backslashes and quotes inside are
+        // escaped with a backslash, and the reader strips the pair of quotes and the escapes.
         if (propAttribute.TLOStringProp)
-          val = "\"" + val + "\"";
+          val = "\"" + Regex.Replace(val ?? "", @"[\\""]", @"\$0") + "\"";
         wr.Write(val);
         wr.Write(";");
       }
@@ -421,8 +421,8 @@ namespace TLOEditor.Components.TLOData
             break;
           case READ_STATE.ReadValue: // Ende wird überprüft auf " welche nicht zum Value gehört oder ;, was zum Ende des Values führt
             // Assignment, not comparison: records whether the previous character was a backslash
-            // before reading the next one.
-            if (escCharDetected = c == '\\')
+            // that was not itself escaped, before reading the next one.
+            if (escCharDetected = c == '\\' && !escCharDetected)
             {
               c = ReadChar(rd);
             }
@@ -438,10 +438,10 @@ namespace TLOEditor.Components.TLOData
               {
                 readState = READ_STATE.ReadName;
                 string v = val.ToString().Trim();
-                // Only one outer pair is removed and only for length above 2, so "\"\"" stays as
-                // two quote characters.
-                if (!String.IsNullOrEmpty(v) && v[0] == '"' && v[v.Length - 1] == '"' && v.Length > 2)
-                  v = v.Substring(1, v.Length - 2);
+                // One outer pair is removed, so "\"\"" gives an empty string, and each backslash
+                // escape inside it gives the escaped character.
+                if (!String.IsNullOrEmpty(v) && v[0] == '"' && v[v.Length - 1] == '"' && v.Length >= 2)
+                  v = Regex.Replace(v.Substring(1, v.Length - 2), @"\\([\s\S])", "$1");
                 SetPropertyValue(propInfo, parentDataObj, v);
                 name.Clear();
                 val.Clear();
@@ -487,7 +487,7 @@ namespace TLOEditor.Components.TLOData
             break;
           case READ_STATE.UnknownProperty:
             // Bei unbekannten Properties muss die Verschachtelung im Stream beurteilt werden, ohne dass die read state auf read value geändert wird
-            if (escCharDetected = c == '\\')
+            if (escCharDetected = c == '\\' && !escCharDetected)
             {
               c = ReadChar(rd);
             }

@@ -26,6 +26,11 @@ namespace TLOEditor.Components.TLOData
         // Suche nach öffnender Klammer der Objektliste
         if (ReadChar(rd) == '{')
         {
+          // An empty list holds only whitespace before its closing brace.
+          while (!rd.EndOfStream && TLOObjectDetector.IsIgnoreChar(PeekChar(rd).Value))
+            ReadChar(rd);
+          if (PeekChar(rd) == '}')
+            return objContainer;
           while (!rd.EndOfStream)
           {
             NameValuePair objs = new NameValuePair();

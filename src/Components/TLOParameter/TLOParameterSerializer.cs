@@ -161,8 +161,8 @@ namespace TLOEditor.Components.TLOParameter
 
                     if (objNameFromTLONamespace == objName)
                     {
-                        // Set the new value
-                        string strParamName = GetTLOParamSubName(pair.Name, tloNameSpace + "." + objName);
+                        // Set the new value; as in Serialize, an empty namespace adds no leading dot.
+                        string strParamName = GetTLOParamSubName(pair.Name, (tloNameSpace != "" ? tloNameSpace + "." : "") + objName);
                         if (strParamName == "")
                             throw new InvalidOperationException("Can't set empty Parametername for Namespace\r\n" + tloNameSpace);
                         SetParameter(strParamName, dataObj, pair.Value);
@@ -298,8 +298,9 @@ namespace TLOEditor.Components.TLOParameter
         private void SetPropertyValue(PropertyInfo propInfo, object obj, string value)
         {
             // Values are stored trimmed, so surrounding spaces in strings do not survive a round
-            // trip.
-            value = value.Trim();
+            // trip. A null string, as Serialize gives it, stays null.
+            if (value != null)
+                value = value.Trim();
 
             if (propInfo.PropertyType == typeof(int))
             {
