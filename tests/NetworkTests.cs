@@ -197,10 +197,24 @@ namespace TLOEditor.Tests
                 {
                     "set eth.mode STATIC\r\n", "set eth.dns1 192.0.2.53\r\n", "set eth.dns2 0.0.0.0\r\n",
                     "set eth.gateway 0.0.0.0\r\n", "set eth.netmask 255.255.255.0\r\n", "set eth.ip 192.0.2.20\r\n",
-                    "set hostname tlo-2\r\n", "set alias Platform 2\r\n", "reset",
+                    "set hostname tlo-2\r\n", "set alias \"Platform 2\"\r\n", "reset",
                 }, peer.Commands);
             }
             Assert.Equal(TransferResult.Success, protocol.Result);
+
+            // A WLAN passphrase with a space stays one value, as the SSID does.
+            TLONetConfig wlan = EthConfig();
+            wlan.SetNetInterface(TLOScanResponseEventArgs.NetInterface.WLAN);
+            wlan.ModeWlan = NetConfigData.IP_MODE.DHCP;
+            wlan.SSIDWlan = "Depot net";
+            wlan.Password = "two words";
+            protocol = new TLONetConfigProtocol() { ConfigData = wlan.ToTcpConfig() };
+            using (TcpPeer peer = new TcpPeer(TcpPeer.Line, cmd => "OK<<EOT"))
+            {
+                Assert.True(ProtocolRunner.Run(protocol, peer).Result);
+                Assert.Contains("set wlan.passphrase \"two words\"\r\n", peer.Commands);
+                Assert.Contains("set wlan.ssid \"Depot net\"\r\n", peer.Commands);
+            }
         }
 
         [Fact]

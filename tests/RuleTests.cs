@@ -103,6 +103,7 @@ namespace TLOEditor.Tests
         {
             Assert.False(PropertyJob("Root={Value=\"a;}b\"").CheckResponseComplete());
             Assert.False(PropertyJob("Root={Value=\"a\\\";}\";").CheckResponseComplete());
+            Assert.True(PropertyJob("Value=\"C:\\\\\";").CheckResponseComplete());
 
             TLOPropertyComJob split = PropertyJob("Root={A={B=1;}");
             Assert.False(split.CheckResponseComplete());
@@ -168,14 +169,14 @@ namespace TLOEditor.Tests
             LoopChannel channel = new LoopChannel();
             ComJobDispatcher dispatcher = new ComJobDispatcher(channel);
             dispatcher.PacketSize = 1500;
-            dispatcher.JobList = new List<ComJob>() { new NoResponseComJob(new byte[3200]), new NoResponseComJob(new byte[10]) };
+            dispatcher.JobList = new List<ComJob>() { new NoResponseComJob(new byte[3200]), new NoResponseComJob(new byte[0]), new NoResponseComJob(new byte[10]) };
             ComJobDispatcherFinishedArgs finished = null;
             dispatcher.Finished += (s, e) => finished = e;
 
             dispatcher.Start();
 
             Assert.Equal(ComJobError.OK, finished.Result);
-            Assert.Equal(new[] { 1500, 1500, 200, 10 }, channel.Packets.Select(p => p.Length));
+            Assert.Equal(new[] { 1500, 1500, 200, 0, 10 }, channel.Packets.Select(p => p.Length));
             Assert.Equal(3210, dispatcher.BytesTransmitted);
         }
 

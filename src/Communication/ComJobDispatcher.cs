@@ -254,11 +254,11 @@ namespace TLOEditor.Communication
 
         /// <summary>
         /// Example: 3200 bytes with PacketSize 1500 give packets of 1500, 1500 and 200. Empty data
-        /// adds nothing when packets are used, but adds one empty buffer when PacketSize is 0.
+        /// adds one empty buffer, so every job sends at least one packet.
         /// </summary>
         void AddToPacketQueue(byte[] data)
         {
-            if (PacketSize == 0)
+            if (PacketSize == 0 || data.Length == 0)
             {
                 _packetQueue.Enqueue(data);
             }
@@ -411,8 +411,9 @@ namespace TLOEditor.Communication
             byte[] resp = _comChannel.Read();
             BytesReceived += resp.Length;
 
-            // Guards against data arriving after the index has run past the list.
-            if (_currentJobIndex >= _jobList.Count)
+            // Guards against data arriving before the first job starts or after the index has run
+            // past the list.
+            if (_currentJobIndex < 0 || _currentJobIndex >= _jobList.Count)
                 return;
 
             if ( _jobList[_currentJobIndex].ResponseToutms != 0 )
@@ -451,12 +452,13 @@ namespace TLOEditor.Communication
         void Dispose(bool disposing)
         {
 
-            // Non-short-circuit & evaluates both operands; _disposed is never set here, so a
-            // second call disposes the timer again.
+            // Non-short-circuit & evaluates both operands; _disposed is set here, so a second call
+            // does nothing and Start afterwards throws ObjectDisposedException.
             if (!_disposed & disposing)
             {
                 if (_toutTimer != null)
                     _toutTimer.Dispose();
+                _disposed = true;
             }
         }
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Resources;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Threading;
@@ -228,6 +229,14 @@ namespace TLOEditor.Communication
         public event EventHandler<EventArgs> ConnectionStateChanged;
         protected virtual void OnConnectionStateChanged()
         {
+            // ConnectSync runs on a worker thread for the asynchronous connect; the listeners are
+            // UI code, so the event is raised on the dispatcher thread.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(OnConnectionStateChanged));
+                return;
+            }
+
             EventHandler<EventArgs> handler = ConnectionStateChanged;
             if (handler != null)
                 handler(this, EventArgs.Empty);
@@ -324,7 +333,10 @@ namespace TLOEditor.Communication
             }
             catch (Exception ex)
             {
-            throw ex;
+                // The connect dialog is closed, and the error goes to the UI thread with its stack,
+                // where the application's handler for unhandled errors shows it.
+                CloseConnectDlg();
+                Dispatcher.BeginInvoke(new Action(ExceptionDispatchInfo.Capture(ex).Throw));
             }
         }
 

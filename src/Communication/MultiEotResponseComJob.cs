@@ -138,22 +138,21 @@ namespace TLOEditor.Communication
       if (toSearch.Length == 0) { return buffer.Length; }
       if (buffer.Length - startIndex < toSearch.Length) { return -1; }
 
-      int firstToken = Array.FindIndex(buffer, startIndex, elem => elem == toSearch[0]);
-      if (firstToken < 0) { return -1; }
-
-      // A first byte that matches too near the end cannot hold the whole pattern.
-      if (buffer.Length - firstToken < toSearch.Length) { return -1; }
-      
-      int currentPos = firstToken;
-      for (int searchPos = 0; searchPos < toSearch.Length; searchPos++, currentPos++)
+      int firstToken = startIndex - 1;
+      int searchPos = 0;
+      // On a mismatch the search restarts one byte after the candidate, in this loop.
+      while (searchPos < toSearch.Length)
       {
-        if (buffer[currentPos] != toSearch[searchPos])
+        firstToken = Array.FindIndex(buffer, firstToken + 1, elem => elem == toSearch[0]);
+        if (firstToken < 0) { return -1; }
+
+        // A first byte that matches too near the end cannot hold the whole pattern.
+        if (buffer.Length - firstToken < toSearch.Length) { return -1; }
+
+        int currentPos = firstToken;
+        for (searchPos = 0; searchPos < toSearch.Length; searchPos++, currentPos++)
         {
-          // On a mismatch the search restarts one byte after the candidate. Each restart adds one
-          // level of recursion.
-          int restartPos = firstToken + 1;
-          if (restartPos >= buffer.Length) { return -1; }
-          return FindIndex(buffer, restartPos, toSearch);
+          if (buffer[currentPos] != toSearch[searchPos]) { break; }
         }
       }
       return firstToken;

@@ -44,7 +44,8 @@ namespace TLOEditor.Communication
       _comPort.WriteTimeout = 2000;
 
       _comPort.Eot += new EventHandler<ComResultEventArgs>(ComPortEotEventHandler);
-      _comPort.RxData += new EventHandler<EventArgs>(ComPortRxDataEventHandler);
+      // Replies, timeouts and the start move the scan on one at a time, under one lock.
+      _comPort.RxData += (s, e) => { lock (_syncScan) { ComPortRxDataEventHandler(s, e); } };
 
       // The timer starts disabled; it is armed only by TriggerRxTimeout.
       _timerRxTimeout = new Timer(RxTimeoutHandler);
@@ -221,7 +222,7 @@ namespace TLOEditor.Communication
         return;
       }
 
-      ContinueScan();
+      lock (_syncScan) { ContinueScan(); }
     } //Scan
 
 
@@ -340,6 +341,8 @@ namespace TLOEditor.Communication
         {
           LogMsg.Add(string.Format("Set Baudrate: {0} {1}", _curPortName, _curBaudRate));
           _comPort.BaudRate = _curBaudRate;
+          // Bytes left from the old rate are dropped before the request goes out, not after.
+          _comPort.DiscardBuffers();
           StartTransmission();
         }
         catch (System.IO.IOException)
@@ -348,7 +351,6 @@ namespace TLOEditor.Communication
           ContinueScan();
           return;
         }
-        _comPort.DiscardBuffers();
       }
     }
 
@@ -370,15 +372,21 @@ namespace TLOEditor.Communication
     const int _rxTimeout = 1000;
     bool _rxTimeoutRunning;
     Timer _timerRxTimeout;
+    readonly object _syncScan = new object();
 
     /// <summary>
     /// Runs on a thread-pool thread; a missing reply moves the scan on to the next combination.
+    /// A timeout that a reply stopped while this call waited for the lock is ignored.
     /// </summary>
     private void RxTimeoutHandler(object state)
     {
-      LogMsg.Add("Rceive Timeout! Invalid Response, continue scan!");
-      StopRxTimeout();
-      ContinueScan();
+      lock (_syncScan)
+      {
+        if (!_rxTimeoutRunning) { return; }
+        LogMsg.Add("Rceive Timeout! Invalid Response, continue scan!");
+        StopRxTimeout();
+        ContinueScan();
+      }
     } //RxTimeoutHandler
 
     private void TriggerRxTimeout()

@@ -215,9 +215,9 @@ namespace TLOEditor.Communication
                     _comJobs.Add(job);
                 }
 
-                // Passphrase and SSID are always sent; the SSID goes in quotes so spaces inside it
-                // stay one value.
-                job = new MultiEotResponseComJob(EncodeSetCmd("wlan", "passphrase", ConfigData.WlanPassphrase));
+                // Passphrase and SSID are always sent; both go in quotes so spaces inside them stay
+                // one value.
+                job = new MultiEotResponseComJob(EncodeSetCmd("wlan", "passphrase", "\"" + ConfigData.WlanPassphrase + "\""));
                 _comJobs.Add(job);
 
                 job = new MultiEotResponseComJob(EncodeSetCmd("wlan", "ssid", "\"" + ConfigData.WlanSSID + "\""));
@@ -266,11 +266,12 @@ namespace TLOEditor.Communication
                 }
             }
 
-            // Host name and alias are sent for every interface, after its address settings.
+            // Host name and alias are sent for every interface, after its address settings; the
+            // alias goes in quotes, as the SSID, so spaces inside it stay one value.
             job = new MultiEotResponseComJob(EncodeSetCmd(null, "hostname", ConfigData.HostName));
             _comJobs.Add(job);
 
-            job = new MultiEotResponseComJob(EncodeSetCmd(null, "alias", ConfigData.Alias));
+            job = new MultiEotResponseComJob(EncodeSetCmd(null, "alias", "\"" + ConfigData.Alias + "\""));
             _comJobs.Add(job);
 
             // Timeout and end marker go on every reply-bearing job here, so each builder above

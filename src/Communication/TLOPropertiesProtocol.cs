@@ -153,8 +153,9 @@ namespace TLOEditor.Communication
                 // the write command
                 if (TransferMode == TransferMode.Write)
                 {
-                    // The write form repeats the name after the value, ending in ";": name "A",
-                    // value "1" gives "A=1A;".
+                    // The value carries its own end (";" or "}"), so the write is followed by a
+                    // read of the same name, whose reply completes the job: name "A", value "1;"
+                    // gives "A=1;A;".
                     cmd += tloCmd.Name + "=" + tloCmd.Value + tloCmd.Name + ";";
                 }
                 // the read command

@@ -121,7 +121,8 @@ namespace TLOEditor.Communication
                 }
                 else if (Response[count] == _escMark && _quotationMarkCount % 2 != 0)
                 {
-                    _escMarkDetected = true;
+                    // A backslash escapes the next byte, so an escaped backslash escapes nothing.
+                    _escMarkDetected = !_escMarkDetected;
                 }
                 else if (Response[count] != _escMark)
                 {

@@ -261,7 +261,8 @@ namespace TLOEditor.Communication
 
     private void WriteAsync(byte[] buffer, int offset, int count)
     {
-      // Busy stays set when BeginWrite throws; only the completion callback clears it.
+      // Busy is cleared by the completion callback, or here when BeginWrite throws and no
+      // callback follows.
       _isBusy = true;
       try
       {
@@ -269,6 +270,7 @@ namespace TLOEditor.Communication
       }
       catch (Exception ex)
       {
+        _isBusy = false;
         ComResultEventArgs ea = new ComResultEventArgs(false, ex.Message);
         OnEot(ea);
       }
