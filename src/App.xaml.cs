@@ -87,7 +87,8 @@ namespace TLOEditor
         void HandleAppDomainException(object sender, UnhandledExceptionEventArgs e)
         {
             // This event can be raised on any thread. The dialog may only be created on the UI
-            // thread, so other threads repost the same call to it.
+            // thread, so other threads hand the same call to it and wait, because the runtime ends
+            // the process as soon as this handler returns.
             if (this.Dispatcher.CheckAccess())
             {
                 Exception ex = e.ExceptionObject as Exception;
@@ -113,7 +114,7 @@ namespace TLOEditor
             {
                 Action<object, UnhandledExceptionEventArgs> handler = new Action<object, UnhandledExceptionEventArgs>(HandleAppDomainException);
 
-                this.Dispatcher.BeginInvoke(handler, new object[] { sender, e });
+                this.Dispatcher.Invoke(handler, new object[] { sender, e });
             }
         }
 

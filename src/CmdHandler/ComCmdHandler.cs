@@ -471,7 +471,6 @@ namespace TLOEditor.CmdHandler
             TLOData.TLODataNameCreator tloDataNameCreator = new TLOData.TLODataNameCreator();
             List<string> propertyNames = new List<string>() {
                 tloDataNameCreator.CreateTLOName("Date"),
-                tloDataNameCreator.CreateTLOName("Date"),
                 tloDataNameCreator.CreateTLOName("Time"),
                 tloDataNameCreator.CreateTLOName("Objects") +"."+ tloText.Name,
             };

@@ -42,9 +42,8 @@ namespace TLOEditor.Commands
             // without a conflict.
             _infoEasterEgg.InputGestures.Add(new KeyGesture(Key.S, ModifierKeys.Control | ModifierKeys.Shift));
 
-            // The text is a resource key used as a literal string; only the time and date commands
-            // look their text up in the resource file.
-            _sendData = new RoutedUICommand("sendDataCmd_Text", "SendData", typeof(TLOEditorCommands));
+            // The send, toggle, time and date commands look their text up in the resource file.
+            _sendData = new RoutedUICommand(_res.GetString("sendDataCmd_Text"), "SendData", typeof(TLOEditorCommands));
             _readDeviceSettings = new RoutedUICommand("read device settings", "ReadSettings", typeof(TLOEditorCommands));
 
             _loadText = new RoutedUICommand("Load Text", "LoadText", typeof(TLOEditorCommands));
@@ -56,8 +55,8 @@ namespace TLOEditor.Commands
             _newText = new RoutedUICommand("New Text", "NewText", typeof(TLOEditorCommands));
             _newText.InputGestures.Add(new KeyGesture(Key.N, ModifierKeys.Control, "Ctrl+N"));
 
-            _toggleFlash = new RoutedUICommand("toggleFlashCmd_Text", "ToggleFlash", typeof(TLOEditorCommands));
-            _toggleScroll = new RoutedUICommand("toggleScrollCmd_Text", "ToggleScroll", typeof(TLOEditorCommands));
+            _toggleFlash = new RoutedUICommand(_res.GetString("toggleFlashCmd_Text"), "ToggleFlash", typeof(TLOEditorCommands));
+            _toggleScroll = new RoutedUICommand(_res.GetString("toggleScrollCmd_Text"), "ToggleScroll", typeof(TLOEditorCommands));
 
             // GetString returns null for a missing key, and the command then has null text.
             _timeShort = new RoutedUICommand(_res.GetString("timeShortCmd_Text"), "TimeShort", typeof(TLOEditorCommands));

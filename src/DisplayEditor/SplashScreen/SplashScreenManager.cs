@@ -82,10 +82,12 @@ namespace DisplayEditor.SplashScreen
 
         public static void CloseSplashScreen()
         {
-            if (_splashVM != null)
+            // Read once: the splash thread clears the field when a close runs.
+            DisplayEditorSplashVM splashVM = _splashVM;
+            if (splashVM != null)
             {
                 // The window can only be closed on the thread that created it.
-                _splashVM.Dispatcher.BeginInvoke(new Action(() =>
+                splashVM.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     // This null check makes repeated close requests harmless. Clearing both fields
                     // lets a later CreateSplashScreen build a new splash.
@@ -101,11 +103,12 @@ namespace DisplayEditor.SplashScreen
 
         public static void ActivateSplash()
         {
-            if (_splashVM != null)
+            DisplayEditorSplashVM splashVM = _splashVM;
+            if (splashVM != null)
             {
                 // Activation is posted to the splash thread for the same thread-affinity reason as
                 // closing.
-                _splashVM.Dispatcher.BeginInvoke(new Action(() =>
+                splashVM.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (_splashWnd != null)
                     {
