@@ -23,8 +23,8 @@ namespace TLOEditor.Communication
             }
 
             this.Data = data;
-            // 0 is ToutNoResponse, so by default no response is waited for.
-            this.ResponseToutms = 0;
+            // By default no response is waited for.
+            this.ResponseToutms = ToutNoResponse;
             this.ResponseErr = "";
         }       
 

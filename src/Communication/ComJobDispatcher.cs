@@ -258,7 +258,7 @@ namespace TLOEditor.Communication
         /// </summary>
         void AddToPacketQueue(byte[] data)
         {
-            if (PacketSize == 0 || data.Length == 0)
+            if (PacketSize == PacketSizeNoPackets || data.Length == 0)
             {
                 _packetQueue.Enqueue(data);
             }
@@ -381,7 +381,7 @@ namespace TLOEditor.Communication
 
                 // A zero timeout means no reply is awaited, so the next job starts right after the
                 // last Eot.
-                if (_jobList[_currentJobIndex].ResponseToutms == 0)
+                if (_jobList[_currentJobIndex].ResponseToutms == ComJob.ToutNoResponse)
                 {
                     // no response expected
                     TransmitNextItem();
@@ -416,7 +416,7 @@ namespace TLOEditor.Communication
             if (_currentJobIndex < 0 || _currentJobIndex >= _jobList.Count)
                 return;
 
-            if ( _jobList[_currentJobIndex].ResponseToutms != 0 )
+            if ( _jobList[_currentJobIndex].ResponseToutms != ComJob.ToutNoResponse )
             {
                 // will check time out for the following conditions:
                 // exepcted response complete for current job
@@ -452,9 +452,9 @@ namespace TLOEditor.Communication
         void Dispose(bool disposing)
         {
 
-            // Non-short-circuit & evaluates both operands; _disposed is set here, so a second call
-            // does nothing and Start afterwards throws ObjectDisposedException.
-            if (!_disposed & disposing)
+            // _disposed is set here, so a second call does nothing and Start afterwards throws
+            // ObjectDisposedException.
+            if (!_disposed && disposing)
             {
                 if (_toutTimer != null)
                     _toutTimer.Dispose();

@@ -1,4 +1,5 @@
 using System;
+using System.IO.Ports;
 using TLOEditor.Components.Storage;
 
 namespace TLOEditor.Communication
@@ -23,7 +24,7 @@ namespace TLOEditor.Communication
 
         protected SerialCom CreateSerialCom(CommunicationSettings comSettings)
         {
-            // Timeouts of -1 make reads and writes wait without limit; RTS is always enabled.
+            // Reads and writes wait without limit; RTS is always enabled.
             SerialCom serialCom = new SerialCom()
             {
                 BaudRate = comSettings.Baudrate,
@@ -31,8 +32,8 @@ namespace TLOEditor.Communication
                 Handshake = comSettings.Handshake,
                 Parity = comSettings.Parity,
                 PortName = comSettings.ComPort,
-                ReadTimeout = -1,
-                WriteTimeout = -1,
+                ReadTimeout = SerialPort.InfiniteTimeout,
+                WriteTimeout = SerialPort.InfiniteTimeout,
                 RtsEnable = true,
                 StopBits = comSettings.StopBits
             };

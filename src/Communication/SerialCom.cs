@@ -242,8 +242,8 @@ namespace TLOEditor.Communication
       StopBits = StopBits.One;
       Handshake = Handshake.None;
       RtsEnable = true;
-      ReadTimeout = -1;
-      WriteTimeout = -1;
+      ReadTimeout = SerialPort.InfiniteTimeout;
+      WriteTimeout = SerialPort.InfiniteTimeout;
     } //SetComPortDefaults
 
     #endregion

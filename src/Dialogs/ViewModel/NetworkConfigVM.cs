@@ -37,7 +37,7 @@ namespace TLOEditor.Dialogs.ViewModel
         /// The scanner is created once per dialog and reused for every broadcast config, so
         /// InitUdpConfigurator must run before the first StartUdpNetConfig.
         /// </summary>
-        private UdpScanner _udpConfigurator = new UdpScanner(20100, 20000);
+        private UdpScanner _udpConfigurator = new UdpScanner((int)UdpScanPorts.UDPRxPort, (int)UdpScanPorts.UDPTxPort);
         private CommunicationHandler _comHandler = new CommunicationHandler();
 
         private TLOScanResponseEventArgs _deviceData;

@@ -27,11 +27,7 @@ namespace TLOEditor.Dialogs.ViewModel
       private ListCollectionView                  _deviceItemsView;
       private DeviceItem                          _selectedDevice;
 
-      /// <summary>
-      /// The two numbers passed here are used as given; nothing in this class depends on their
-      /// meaning.
-      /// </summary>
-      private UdpScanner _ethScanner = new UdpScanner(20100, 20000);
+      private UdpScanner _ethScanner = new UdpScanner((int)UdpScanPorts.UDPRxPort, (int)UdpScanPorts.UDPTxPort);
       private bool       _ethScanInProgress;
 
       private SerialTLOScanner   _serScanner = new SerialTLOScanner();
