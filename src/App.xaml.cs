@@ -7,7 +7,6 @@ using TLOEditor.Diagnostics;
 using System.Windows.Controls;
 using DisplayEditor.SplashScreen;
 using TLOEditor.Components.TLOData;
-using System.Reflection;
 using TLOEditor.Components.Storage;
 using TLOEditor.Communication;
 
@@ -44,8 +43,6 @@ namespace TLOEditor
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-
-            string assemblyLocation = Assembly.GetEntryAssembly().Location;
 
             // Resource lookups follow the user's formatting culture rather than the installed UI
             // language.
@@ -125,8 +122,6 @@ namespace TLOEditor
         public void LogTLORoot()
         {
             List<string> knownTlos = new List<string>();
-
-            TLODataNameCreator nameCreator = new TLODataNameCreator();
             knownTlos.Add("Root");
 
             TLODataConverter converter = new TLODataConverter();

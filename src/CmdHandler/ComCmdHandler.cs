@@ -92,10 +92,10 @@ namespace TLOEditor.CmdHandler
             // --> only connect or fail 
             // ----------------------------------------
 
-            ComChannelFactory testDataChannelFactory = new DataComChannelFactory();
+            ComChannelFactory dataChannelFactory = new DataComChannelFactory();
             // Each command builds a fresh channel from the current communication settings, so
             // changed settings take effect on the next command.
-            ComHandler.ComChannel = testDataChannelFactory.GetComChannel(MainViewModel.GetCommunicationSettings());
+            ComHandler.ComChannel = dataChannelFactory.GetComChannel(MainViewModel.GetCommunicationSettings());
 
             // Only the protocol builder is stored here. The protocol itself is created after the
             // connection succeeds, so it uses the editor text as it is at that moment.
@@ -115,8 +115,8 @@ namespace TLOEditor.CmdHandler
             // --> only connect or fail 
             // ----------------------------------------
 
-            ComChannelFactory testDataChannelFactory = new DataComChannelFactory();
-            ComHandler.ComChannel = testDataChannelFactory.GetComChannel(MainViewModel.GetCommunicationSettings());
+            ComChannelFactory dataChannelFactory = new DataComChannelFactory();
+            ComHandler.ComChannel = dataChannelFactory.GetComChannel(MainViewModel.GetCommunicationSettings());
 
             ComProtocolGetter = this.GetReadSettingsComProtocol;
 
@@ -133,8 +133,8 @@ namespace TLOEditor.CmdHandler
             // --> only connect or fail 
             // ----------------------------------------
 
-            ComChannelFactory testDataChannelFactory = new DataComChannelFactory();
-            ComHandler.ComChannel = testDataChannelFactory.GetComChannel(MainViewModel.GetCommunicationSettings());
+            ComChannelFactory dataChannelFactory = new DataComChannelFactory();
+            ComHandler.ComChannel = dataChannelFactory.GetComChannel(MainViewModel.GetCommunicationSettings());
 
             ComProtocolGetter = this.GetTimeShortComProtocol;
 
@@ -151,8 +151,8 @@ namespace TLOEditor.CmdHandler
             // --> only connect or fail 
             // ----------------------------------------
 
-            ComChannelFactory testDataChannelFactory = new DataComChannelFactory();
-            ComHandler.ComChannel = testDataChannelFactory.GetComChannel(MainViewModel.GetCommunicationSettings());
+            ComChannelFactory dataChannelFactory = new DataComChannelFactory();
+            ComHandler.ComChannel = dataChannelFactory.GetComChannel(MainViewModel.GetCommunicationSettings());
 
             ComProtocolGetter = this.GetDateShortComProtocol;
 
@@ -408,10 +408,9 @@ namespace TLOEditor.CmdHandler
         public IComProtocolEx GetWriteTextComProtocol()
         {
             DataConverter.TextConverter textConverter = new DataConverter.TextConverter();
-            TLOData.TLOText tloText = null;
             // The object path is "Objects." plus the converted text's name. The name therefore has
             // to match an object in the device layout.
-            tloText = textConverter.TextToTLOText(MainViewModel.TextInfoEx.TextInfo);
+            TLOData.TLOText tloText = textConverter.TextToTLOText(MainViewModel.TextInfoEx.TextInfo);
 
             TLOPropertiesProtocol replaceTLOTextProtocol = new TLOPropertiesProtocol();
             replaceTLOTextProtocol.TransferMode = TransferMode.Write;
@@ -461,8 +460,7 @@ namespace TLOEditor.CmdHandler
         public IComProtocolEx GetTimeShortComProtocol()
         {
             DataConverter.TextConverter textConverter = new DataConverter.TextConverter();
-            TLOData.TLOText tloText = null;
-            tloText = textConverter.TextToTLOText(MainViewModel.TextInfoEx.TextInfo);
+            TLOData.TLOText tloText = textConverter.TextToTLOText(MainViewModel.TextInfoEx.TextInfo);
             tloText.Value = "${hod}:${moh}";
 
             TLOPropertiesProtocol replaceTLOTextProtocol = new TLOPropertiesProtocol();
@@ -490,8 +488,7 @@ namespace TLOEditor.CmdHandler
         public IComProtocolEx GetDateShortComProtocol()
         {
             DataConverter.TextConverter textConverter = new DataConverter.TextConverter();
-            TLOData.TLOText tloText = null;
-            tloText = textConverter.TextToTLOText(MainViewModel.TextInfoEx.TextInfo);
+            TLOData.TLOText tloText = textConverter.TextToTLOText(MainViewModel.TextInfoEx.TextInfo);
             tloText.Value = "${ddm}.${moy}.${yoc}";
 
             TLOPropertiesProtocol replaceTLOTextProtocol = new TLOPropertiesProtocol();

@@ -429,8 +429,7 @@ namespace TLOEditor.Communication
             _connectDlg.Owner = System.Windows.Application.Current.MainWindow;
             _connectDlg.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-            string s = string.Format(_res.GetString("msgTryConnect"), _comJobDispatcher.ComChannel.Description);
-            _connectDlg.Message = s;
+            _connectDlg.Message = string.Format(_res.GetString("msgTryConnect"), _comJobDispatcher.ComChannel.Description);
             // Topmost keeps the modeless dialog visible while the connect runs.
             _connectDlg.Topmost = true;
             _connectDlg.Show();

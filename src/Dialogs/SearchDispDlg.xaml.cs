@@ -107,10 +107,9 @@ namespace TLOEditor.Dialogs
             // throws InvalidCastException for any other DeviceData subclass.
             if (!(ViewModel.SelectedDevice.DeviceData is NetworkDeviceData))
             {
-                bool? result;
                 // The parameter dialog takes the alias and the COM port of the listed device, as
                 // found by the scan.
-                result = new TloParamSettingsDlg
+                bool? result = new TloParamSettingsDlg
                 {
                     Owner = this,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
@@ -127,9 +126,8 @@ namespace TLOEditor.Dialogs
                 return;
             }
 
-            bool? netResult;
             // Network devices are configured in BROADCAST mode, starting from their scan data.
-            netResult = new NetworkConfigDlg
+            bool? netResult = new NetworkConfigDlg
             {
                 Owner = this,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
@@ -150,8 +148,7 @@ namespace TLOEditor.Dialogs
             // instead of the current selection.
             if (!(e.DeviceItem is NetworkDeviceData))
             {
-                bool? result;
-                result = new TloParamSettingsDlg
+                bool? result = new TloParamSettingsDlg
                 {
                     Owner = this,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
@@ -166,8 +163,7 @@ namespace TLOEditor.Dialogs
                 return;
             }
 
-            bool? netResult;
-            netResult = new NetworkConfigDlg
+            bool? netResult = new NetworkConfigDlg
             {
                 Owner = this,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,

@@ -290,7 +290,7 @@ namespace TLOEditor.Components.TLOData
     /// <returns></returns>
     private object Deserialize(StreamReader rd, string className = "", object parentDataObj = null)
     {
-      int StringCntForName = 0;
+      int stringCntForName = 0;
       int bracketCntForName = 0;
       int closingBracketCntForName = 0;
       int stringsCnt = 0;
@@ -420,16 +420,10 @@ namespace TLOEditor.Components.TLOData
               return parentDataObj; //Fertig nach inwendiger Sichtung
             break;
           case READ_STATE.ReadValue: // Ende wird überprüft auf " welche nicht zum Value gehört oder ;, was zum Ende des Values führt
-            // Assignment, not comparison: records whether the previous character was a backslash
-            // that was not itself escaped, before reading the next one.
-            if (escCharDetected = c == '\\' && !escCharDetected)
-            {
-              c = ReadChar(rd);
-            }
-            else
-            {
-              c = ReadChar(rd);
-            }
+            // Records whether the previous character was a backslash that was not itself escaped,
+            // before reading the next one.
+            escCharDetected = c == '\\' && !escCharDetected;
+            c = ReadChar(rd);
             if (c == ';')
             {
               // A semicolon ends the value only outside quotes, i.e. after zero or two quote
@@ -481,37 +475,31 @@ namespace TLOEditor.Components.TLOData
             readState = READ_STATE.ReadName;
             name.Clear();
             val.Clear();
-            StringCntForName = 0;
+            stringCntForName = 0;
             bracketCntForName = 0;
             closingBracketCntForName = 0;
             break;
           case READ_STATE.UnknownProperty:
             // Bei unbekannten Properties muss die Verschachtelung im Stream beurteilt werden, ohne dass die read state auf read value geändert wird
-            if (escCharDetected = c == '\\' && !escCharDetected)
-            {
-              c = ReadChar(rd);
-            }
-            else
-            {
-              c = ReadChar(rd);
-            }
+            escCharDetected = c == '\\' && !escCharDetected;
+            c = ReadChar(rd);
             if (IsIgnoreChar(c) == false)
             {
               // Braces inside quotes are not counted, so a skipped value like "{" does not
               // unbalance the nesting.
-              if (c == '{' && (StringCntForName == 0 || StringCntForName % 2 == 0))
+              if (c == '{' && (stringCntForName == 0 || stringCntForName % 2 == 0))
               {
                 bracketCntForName++;
                 _openingBracketCount++;
               }
-              else if (c == '}' && (StringCntForName == 0 || StringCntForName % 2 == 0))
+              else if (c == '}' && (stringCntForName == 0 || stringCntForName % 2 == 0))
               {
                 closingBracketCntForName++;
                 _closingBracketCount++;
               }
               else if (c == '"' && !escCharDetected)
-                StringCntForName++;
-              bool closingIdentified = (c == ';' && (StringCntForName == 0 || StringCntForName % 2 == 0));
+                stringCntForName++;
+              bool closingIdentified = (c == ';' && (stringCntForName == 0 || stringCntForName % 2 == 0));
               // A skipped block ends when its braces balance; a skipped scalar ends at its
               // semicolon.
               if (bracketCntForName > 0 && bracketCntForName == closingBracketCntForName)

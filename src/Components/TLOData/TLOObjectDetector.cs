@@ -11,11 +11,6 @@ namespace TLOEditor.Components.TLOData
   /// </summary>
   class TLOObjectDetector
   {
-    /// <summary>
-    /// Characters are fed one at a time by ShiftIn, so nothing reads from a stream here.
-    /// </summary>
-    private char[] _cBuff = new char[1];
-
     private bool _objStart; // identifiziert über öffnende Klammer, dass das Objekt begonnen hat
     private int _braceCounter; // Anzahl offener Klammern außerhalb von Werten
     private bool _inValue; // Innerhalb eines Wertes in Anführungszeichen

@@ -736,7 +736,7 @@ namespace TLOEditor.Dialogs.ViewModel
             _udpConfig = udpConfig;
             _udpConfigResult = null;
             _udpConfigurator.BroadcastRequests.Clear();
-            _udpConfigurator.BroadcastRequests.Add(new List<byte>(Encoding.ASCII.GetBytes(_udpConfig.Serialize())).ToArray());
+            _udpConfigurator.BroadcastRequests.Add(Encoding.ASCII.GetBytes(_udpConfig.Serialize()));
             IsUdpConfigInProgress = true;
             _udpConfigurator.StartRequest();
         }
