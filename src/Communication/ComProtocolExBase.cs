@@ -202,12 +202,10 @@ namespace TLOEditor.Communication
 
         protected virtual void ComJobDispatcher_ComJobFinished(object sender, ComJobDispatcherArgs e)
         {
-            var tSender = (ComJobDispatcher)sender;
         }
 
         protected virtual void ComJobDispatcher_TimedOut(object sender, ComJobDispatcherArgs e)
         {
-            var tSender = (ComJobDispatcher)sender;
         }
 
         protected virtual void ComJobDispatcher_Finished(object sender, ComJobDispatcherFinishedArgs e)
@@ -228,7 +226,6 @@ namespace TLOEditor.Communication
 
         protected virtual void ComJobDispatcher_ComJobRxData(object sender, ComJobDispatcherArgs e)
         {
-            var tSender = (ComJobDispatcher)sender;
         }
         #endregion
         #region protected hooks

@@ -105,8 +105,6 @@ namespace TLOEditor.Communication
         /// <param name="e"></param>
         protected override void ComJobDispatcher_TimedOut(object sender, ComJobDispatcherArgs e)
         {
-            ComJobDispatcher dispatcher = (ComJobDispatcher)sender;
-
             // Only reply-bearing jobs are logged; the final reset job waits for no answer and is
             // skipped.
             MultiEotResponseComJob comJob = e.ComJob as MultiEotResponseComJob;

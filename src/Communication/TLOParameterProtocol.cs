@@ -140,8 +140,6 @@ namespace TLOEditor.Communication
         /// <param name="e"></param>
         protected override void ComJobDispatcher_TimedOut(object sender, ComJobDispatcherArgs e)
         {
-            ComJobDispatcher dispatcher = (ComJobDispatcher)sender;
-
             MultiEotResponseComJob comJob = e.ComJob as MultiEotResponseComJob;
             if (comJob != null)
             {
@@ -171,8 +169,6 @@ namespace TLOEditor.Communication
         {
             // Left empty so that nothing happens per job; all replies are checked once the whole
             // list is done.
-            ComJobDispatcher dispatcher = (ComJobDispatcher)sender;
-
         }
 
         /// <summary>

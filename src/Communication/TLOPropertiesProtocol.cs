@@ -108,8 +108,6 @@ namespace TLOEditor.Communication
         /// <param name="e"></param>
         protected override void ComJobDispatcher_TimedOut(object sender, ComJobDispatcherArgs e)
         {
-            ComJobDispatcher dispatcher = (ComJobDispatcher)sender;
-
             // Only property jobs are decoded; any other job that times out is not logged.
             TLOPropertyComJob comJob = e.ComJob as TLOPropertyComJob;
             if (comJob != null)

@@ -76,36 +76,36 @@ namespace TLOEditor.Communication
         {
             // The SSID comes last with no trailing comma, so the caller can join blocks with a
             // single comma.
-            var sb2 = new StringBuilder();
+            var sb = new StringBuilder();
 
-            sb2.Append("wlan.mode").Append("=").Append(WlanMode.ToString()).Append(",");
-            sb2.Append("wlan.dns1").Append("=").Append(WlanDns1).Append(",");
-            sb2.Append("wlan.dns2").Append("=").Append(WlanDns2).Append(",");
-            sb2.Append("wlan.gateway").Append("=").Append(WlanGateway).Append(",");
-            sb2.Append("wlan.netmask").Append("=").Append(WlanNetmask).Append(",");
-            sb2.Append("wlan.ip").Append("=").Append(WlanIP).Append(",");
+            sb.Append("wlan.mode").Append("=").Append(WlanMode.ToString()).Append(",");
+            sb.Append("wlan.dns1").Append("=").Append(WlanDns1).Append(",");
+            sb.Append("wlan.dns2").Append("=").Append(WlanDns2).Append(",");
+            sb.Append("wlan.gateway").Append("=").Append(WlanGateway).Append(",");
+            sb.Append("wlan.netmask").Append("=").Append(WlanNetmask).Append(",");
+            sb.Append("wlan.ip").Append("=").Append(WlanIP).Append(",");
             // Values go in as they are, so a comma or "=" inside a value would split the item when
             // the device reads it.
-            sb2.Append("wlan.passphrase").Append("=").Append(WlanPassphrase).Append(",");
-            sb2.Append("wlan.ssid").Append("=").Append(WlanSSID);
+            sb.Append("wlan.passphrase").Append("=").Append(WlanPassphrase).Append(",");
+            sb.Append("wlan.ssid").Append("=").Append(WlanSSID);
 
-            return sb2.ToString();
+            return sb.ToString();
         }
 
         /// <summary>
         /// </summary>
         private string SerializeEthConfig()
         {
-            var sb2 = new StringBuilder();
+            var sb = new StringBuilder();
 
-            sb2.Append("eth.mode").Append("=").Append(EthMode.ToString()).Append(",");
-            sb2.Append("eth.dns1").Append("=").Append(EthDns1).Append(",");
-            sb2.Append("eth.dns2").Append("=").Append(EthDns2).Append(",");
-            sb2.Append("eth.gateway").Append("=").Append(EthGateway).Append(",");
-            sb2.Append("eth.netmask").Append("=").Append(EthNetmask).Append(",");
-            sb2.Append("eth.ip").Append("=").Append(EthIP);
+            sb.Append("eth.mode").Append("=").Append(EthMode.ToString()).Append(",");
+            sb.Append("eth.dns1").Append("=").Append(EthDns1).Append(",");
+            sb.Append("eth.dns2").Append("=").Append(EthDns2).Append(",");
+            sb.Append("eth.gateway").Append("=").Append(EthGateway).Append(",");
+            sb.Append("eth.netmask").Append("=").Append(EthNetmask).Append(",");
+            sb.Append("eth.ip").Append("=").Append(EthIP);
 
-            return sb2.ToString();
+            return sb.ToString();
         }
 
         /// <summary>

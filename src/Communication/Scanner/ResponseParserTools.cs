@@ -25,9 +25,9 @@ namespace TLOEditor.Communication.Scanner
             // empty.
             if (response[response.Length - 1] == 0)
             {
-                var un = new byte[response.Length - 1];
-                Array.Copy(response, un, un.Length);
-                response = un;
+                var trimmed = new byte[response.Length - 1];
+                Array.Copy(response, trimmed, trimmed.Length);
+                response = trimmed;
             }
             // Decodes with the system default code page, not the code page given to the property
             // job.

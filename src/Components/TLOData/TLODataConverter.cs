@@ -19,7 +19,7 @@ namespace TLOEditor.Components.TLOData
         /// Holds the root for the current public call. Each call replaces it, so one instance
         /// serves one call at a time.
         /// </summary>
-        TLOEditor.Components.TLOData.TLORoot _tloRoot;
+        TLORoot _tloRoot;
         TLODataSerializer _serializer = new TLODataSerializer();
 
         public TLODataConverter()
@@ -30,7 +30,7 @@ namespace TLOEditor.Components.TLOData
         /// Pairs are applied in list order, so a later pair for the same name overwrites an earlier
         /// one. The returned root can differ from the one passed in when a pair names just "Root".
         /// </summary>
-        public TLOEditor.Components.TLOData.TLORoot ToTLORoot(TLOEditor.Components.TLOData.TLORoot tloRoot, List<NameValuePair> nameValuePairs)
+        public TLORoot ToTLORoot(TLORoot tloRoot, List<NameValuePair> nameValuePairs)
         {
             // The Namespace must start with "Root"
             _tloRoot = tloRoot;
@@ -42,7 +42,7 @@ namespace TLOEditor.Components.TLOData
             return _tloRoot;
         }
 
-        public TLOEditor.Components.TLOData.TLORoot ToTLORoot(TLOEditor.Components.TLOData.TLORoot tloRoot, NameValuePair nameValuePair)
+        public TLORoot ToTLORoot(TLORoot tloRoot, NameValuePair nameValuePair)
         {
             // The Namespace must start with "Root"
             _tloRoot = tloRoot;
@@ -73,7 +73,7 @@ namespace TLOEditor.Components.TLOData
             {
                 // The value text then describes the whole root, which is rebuilt without a parent
                 // and replaces _tloRoot.
-                _tloRoot = (TLOEditor.Components.TLOData.TLORoot)SetValue(null, nameValuePair);
+                _tloRoot = (TLORoot)SetValue(null, nameValuePair);
                 return;
             }
 

@@ -23,7 +23,7 @@ namespace TLOEditor.Components.TLOData
         public string CreateTLOName(string rootName)
         {
             // A property P whose attribute name is "X" gives "Root.X".
-            return "Root." + CreateTLOName(rootName, typeof(TLOEditor.Components.TLOData.TLORoot));
+            return "Root." + CreateTLOName(rootName, typeof(TLORoot));
         }
 
         public string CreateTLOName(string name, Type objType)

@@ -53,12 +53,12 @@ namespace TLOEditor.Components.TLOData
             // starts the next name.
             while (!rd.EndOfStream)
             {
-              Nullable<char> peak = PeekChar(rd);
-              if (!peak.HasValue)
+              Nullable<char> nextChar = PeekChar(rd);
+              if (!nextChar.HasValue)
                 break;
-              else if (TLOObjectDetector.IsIgnoreChar(peak.Value))
+              else if (TLOObjectDetector.IsIgnoreChar(nextChar.Value))
                 ReadChar(rd);
-              else if (peak.Value == '}')
+              else if (nextChar.Value == '}')
                 return objContainer;
               else
                 break;
