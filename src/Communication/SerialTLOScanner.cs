@@ -40,7 +40,7 @@ namespace TLOEditor.Communication
       _comPort.DataBits = 8;
       _comPort.StopBits = StopBits.One;
       _comPort.Parity = Parity.None;
-      _comPort.ReadTimeout = -1; // no timeout
+      _comPort.ReadTimeout = SerialPort.InfiniteTimeout;
       _comPort.WriteTimeout = 2000;
 
       _comPort.Eot += new EventHandler<ComResultEventArgs>(ComPortEotEventHandler);
@@ -392,15 +392,14 @@ namespace TLOEditor.Communication
     private void TriggerRxTimeout()
     {
       _rxTimeoutRunning = true;
-      // One-shot: a period of -1 means the timer fires once.
-      _timerRxTimeout.Change(_rxTimeout, -1);
+      // One-shot: the timer fires once.
+      _timerRxTimeout.Change(_rxTimeout, Timeout.Infinite);
     } //TriggerRxTimeout
 
     private void StopRxTimeout()
     {
       _rxTimeoutRunning = false;
-      // Due time and period of -1 disable the timer.
-      _timerRxTimeout.Change(-1, -1);
+      _timerRxTimeout.Change(Timeout.Infinite, Timeout.Infinite);
     } //StopRxTimeout
 
     #endregion 
