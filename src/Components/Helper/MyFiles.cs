@@ -12,8 +12,7 @@ namespace TLOEditor.Components.Helper
         {
             get
             {
-                // The pattern after "|" must stay in step with TextFileExtension.
-                return "Pelmeto TextLineOne Editor Files " + FileDescriptionExt(TextFileExtension) + "|*.stlotxt";
+                return "Pelmeto TextLineOne Editor Files " + FileDescriptionExt(TextFileExtension) + FilterSeparator + "*." + TextFileExtension;
             }
         }
 

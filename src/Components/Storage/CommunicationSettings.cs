@@ -18,9 +18,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                // The casts only restate the property types; the settings base stores the values
-                // as objects.
-                this["CommunicationMode"] = (CommunicationMode)value;
+                this["CommunicationMode"] = value;
             }
         }
 
@@ -33,7 +31,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["ComPort"] = (string)value;
+                this["ComPort"] = value;
             }
         }
 
@@ -46,7 +44,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["Baudrate"] = (int)value;
+                this["Baudrate"] = value;
             }
         }
 
@@ -59,7 +57,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["Handshake"] = (Handshake)value;
+                this["Handshake"] = value;
             }
         }
 
@@ -72,7 +70,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["DataBits"] = (int)value;
+                this["DataBits"] = value;
             }
         }
 
@@ -85,7 +83,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["StopBits"] = (StopBits)value;
+                this["StopBits"] = value;
             }
         }
 
@@ -98,7 +96,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["Parity"] = (Parity)value;
+                this["Parity"] = value;
             }
         }
 
@@ -111,7 +109,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["IpAdr"] = (string)value;
+                this["IpAdr"] = value;
             }
         }
 
@@ -128,7 +126,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["TcpPortData1"] = (int)value;
+                this["TcpPortData1"] = value;
             }
         }
 
@@ -141,7 +139,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["TcpPortData2"] = (int)value;
+                this["TcpPortData2"] = value;
             }
         }
 
@@ -154,7 +152,7 @@ namespace TLOEditor.Components.Storage
             }
             set
             {
-                this["TcpPortCmd"] = (int)value;
+                this["TcpPortCmd"] = value;
             }
         }
     }
