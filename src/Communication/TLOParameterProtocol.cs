@@ -344,7 +344,7 @@ namespace TLOEditor.Communication
                         {
                             NameValuePair readPara = new NameValuePair
                             {
-                                Name = ReadCommandToParameterName(decodedJob.Data.Substring(0, decodedJob.Data.Length)),
+                                Name = ReadCommandToParameterName(decodedJob.Data),
                                 Value = paraValue
                             };
                             readParas.Add(readPara);
