@@ -377,13 +377,14 @@ namespace TLOEditor.Communication
             {
                 // all packets transmitted
 
-                _eotCompleteEvent.Set();
-
+                // The event is set only after the current job has been read, because the reply
+                // handler that it releases moves on to the next job.
                 // A zero timeout means no reply is awaited, so the next job starts right after the
                 // last Eot.
                 if (_jobList[_currentJobIndex].ResponseToutms == ComJob.ToutNoResponse)
                 {
                     // no response expected
+                    _eotCompleteEvent.Set();
                     TransmitNextItem();
                     return;
                 }
@@ -392,6 +393,8 @@ namespace TLOEditor.Communication
                     // response is expected -> start tout now, if no data received yet
                     TriggerTout(_jobList[_currentJobIndex].ResponseToutms);
                 }
+
+                _eotCompleteEvent.Set();
             }
             else
             {
